@@ -1,0 +1,9 @@
+namespace WindowsSelfHealingTool.AppStateManagement
+{
+    public enum ApplicationRebootState
+    {
+        None,
+        FirstBootAfterFix,
+        SecondBootAfterUpdate
+    }
+}

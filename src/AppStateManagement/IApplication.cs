@@ -1,0 +1,11 @@
+namespace WindowsSelfHealingTool.AppStateManagement
+{
+    public interface IApplication
+    {
+        ApplicationRebootState RebootState { get; }
+
+        void Close(bool failed);
+
+        void BringOnTop(bool autoRestart);
+    }
+}

@@ -1,0 +1,6 @@
+namespace WindowsSelfHealingTool.Commands
+{
+    public sealed class None
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace WindowsSelfHealingTool.SystemInteractor
+{
+    public interface ISystemDataReader
+    {
+        string ReadDeviceModelName();
+
+        string ReadOperatingSystemFriendlyName();
+    }
+}

@@ -1,0 +1,7 @@
+namespace WindowsSelfHealingTool.SystemInteractor
+{
+    public class ProgressData
+    {
+        public string Message { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace WindowsSelfHealingTool.UIEngine
+{
+    public class ConfirmationToken
+    {
+        public bool IsConfirmed { get; internal set; }
+    }
+}

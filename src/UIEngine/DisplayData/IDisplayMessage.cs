@@ -1,0 +1,6 @@
+namespace WindowsSelfHealingTool.UIEngine.DisplayData
+{
+    public interface IDisplayMessage
+    {
+    }
+}

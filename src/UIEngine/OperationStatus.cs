@@ -1,0 +1,11 @@
+namespace WindowsSelfHealingTool.UIEngine
+{
+    public enum OperationStatus
+    {
+        Pending,
+        Running,
+        Finished,
+        Failed,
+        Cancelled
+    }
+}

@@ -214,11 +214,16 @@ namespace WindowsSelfHealingTool.UIEngine
                 {
                     operation.Status = OperationStatus.Cancelled;
                 }
+                catch (Exception exception) when (operation.TreatExceptionsAsWarnings)
+                {
+                    operation.Status = OperationStatus.Finished;
+                    Message = string.Format(Resources.OperationEngine_WarningMessage, exception.Message);
+                }
                 catch (Exception exception)
                 {
-                    operation.Status = operation.TreatExceptionsAsWarnings ? OperationStatus.Finished : OperationStatus.Failed;
-                    failedOperation = operation.TreatExceptionsAsWarnings ? failedOperation : operation;
-                    Message = string.Format(operation.TreatExceptionsAsWarnings ? Resources.OperationEngine_WarningMessage : Resources.OperationEngine_ErrorMessage, exception.Message);
+                    operation.Status = OperationStatus.Failed;
+                    failedOperation = operation;
+                    Message = string.Format(Resources.OperationEngine_ErrorMessage, exception.Message);
                 }
                 finally
                 {

@@ -32,6 +32,7 @@ namespace WindowsSelfHealingTool.Tests
             {
                 var windows = new FakeWindows();
                 var engine = Start(windows);
+                Assert.Equal(13, engine.VisibleOperations.Count());
                 Assert.Equal(R.Operation_ProceedConfirmation_Description, (await NextWaitingStep(engine)).DisplayData.Description);
                 Assert.All(provider.GetOperations().Take(3), operation => Assert.Equal(OperationStatus.Finished, operation.Status));
                 Assert.Empty(windows.Scripts);

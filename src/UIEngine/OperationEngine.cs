@@ -28,18 +28,14 @@ namespace WindowsSelfHealingTool.UIEngine
                 throw new ArgumentNullException("operationProvider");
             }
             this.operationProvider = operationProvider;
+            // The provider builds its steps once, so the window's list is built once too.
+            VisibleOperations = operationProvider.GetOperations().SelectMany(operation => new[] { operation }.Concat(operation.SubOperations))
+                .Where(operation => !operation.DisplayData.IsHidden).ToList();
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public IEnumerable<IOperation> VisibleOperations
-        {
-            get
-            {
-                return operationProvider.GetOperations().SelectMany(operation => new[] { operation }.Concat(operation.SubOperations))
-                    .Where(operation => !operation.DisplayData.IsHidden).ToList();
-            }
-        }
+        public IEnumerable<IOperation> VisibleOperations { get; private set; }
 
         public IOperation CurrentOperation
         {

@@ -599,7 +599,6 @@ namespace WindowsSelfHealingTool.UIEngine
             // After confirmation nothing is done.
             if (!confirmationToken.IsConfirmed)
             {
-                bool autorestart = false;
                 // These calls assume the reader returns non-null strings. A null would throw here,
                 // inside the agent.
                 string deviceModel = systemDataReader.ReadDeviceModelName().ToLowerInvariant();
@@ -608,7 +607,7 @@ namespace WindowsSelfHealingTool.UIEngine
                 // OS name contains "windows 10". Both checks are case-insensitive because of the
                 // lowercasing. For example, a "Surface Pro" on "Windows 10 Pro" gives false, while
                 // any other pairing gives true.
-                autorestart = !deviceModel.Contains("surface") || !productName.Contains("windows 10");
+                bool autorestart = !deviceModel.Contains("surface") || !productName.Contains("windows 10");
                 application.BringOnTop(autorestart);
             }
         }

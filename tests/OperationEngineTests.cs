@@ -160,7 +160,7 @@ namespace WindowsSelfHealingTool.Tests
         private OperationEngine Start(FakeWindows windows)
         {
             windows.Engine = new OperationEngine(CreateProvider(windows, new SystemDataReader()));
-            var walk = windows.Engine.RunAsync();
+            windows.Engine.RunAsync();
             return windows.Engine;
         }
 
